@@ -147,7 +147,7 @@ namespace Autodesk.AutoCADApps.AppManagerPlugin
             {
                 // Get current path and add the app name
 
-                string strAppFullPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\" + mAppName;
+                string strAppFullPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), mAppName);
 
                 // check app is really there
                 if (File.Exists(strAppFullPath))
