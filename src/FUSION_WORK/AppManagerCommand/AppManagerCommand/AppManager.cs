@@ -77,8 +77,8 @@ namespace Autodesk.AutoCADApps.AppManagerPlugin
 
         static string platformName()
         {
-            string aName = "AutoCAD";
-            string dName = null;
+            string defaultName = "AutoCAD";
+            string abbreviatedName = null;
 
             if (false == bInitialized)
             {
@@ -97,8 +97,8 @@ namespace Autodesk.AutoCADApps.AppManagerPlugin
                 // If the "ProductID" was not defined, return the default platform name.
                 if (string.IsNullOrEmpty(idString))
                 {
-                    mProductName = aName;
-                    return aName;
+                    mProductName = defaultName;
+                    return defaultName;
                 }
                 else
                 {
@@ -108,14 +108,14 @@ namespace Autodesk.AutoCADApps.AppManagerPlugin
 
                     // Next, we want to lookup a one-to-one mapping of these codes to product names.
 
-                    string magicNumber = idString.Substring(2, 2);
+                    string productCode = idString.Substring(2, 2);
 
                     for (short i = 0; i < gProductCount; i++)
                     {
                         if (null != gProducts[i].abbreviatedName &&
-                            magicNumber.Equals(gProducts[i].code))
+                            productCode.Equals(gProducts[i].code))
                         {
-                            dName = gProducts[i].abbreviatedName;
+                            abbreviatedName = gProducts[i].abbreviatedName;
                             break;
                         }
                     }
@@ -123,13 +123,13 @@ namespace Autodesk.AutoCADApps.AppManagerPlugin
                     // Form a string of the form "AutoCAD XXXXX", or just "AutoCAD"
                     // for a "naked" AutoCAD.
 
-                    if (aName.Equals(dName))
+                    if (defaultName.Equals(abbreviatedName))
                     {
-                        mProductName = aName;
+                        mProductName = defaultName;
                     }
                     else
                     {
-                        mProductName = aName + " " + dName;
+                        mProductName = defaultName + " " + abbreviatedName;
                     }
 
                 } // if (string.IsNullOrEmpty(idString)) 
